@@ -215,13 +215,13 @@ public class PlateManager : MonoBehaviour
 
             Vector3 pos = p.XForm.position;
 
-            if ( ( p.Item.Flags & (int)SequenceItem.Flag.Rotate ) != 0 )
+            if ( ( p.Item.Flags & (int)SequenceItem.Flag.RotateConstant ) != 0 )
             {
                 float zPos = p.Timer * p.Item.RotateParams.z;
                 Quaternion q = Quaternion.Euler( 0.0f, 0.0f, zPos );
                 p.XForm.rotation = q;
             }
-            else if ( ( p.Item.Flags & (int)SequenceItem.Flag.RotateTwo ) != 0 )
+            else if ( ( p.Item.Flags & (int)SequenceItem.Flag.Rotate ) != 0 )
             {
                 float start = p.Item.RotateParams.z + kPLATE_TEST_POS;
                 float end = p.Item.RotateParams.w + kPLATE_TEST_POS;
@@ -235,7 +235,7 @@ public class PlateManager : MonoBehaviour
                 p.XForm.rotation = q;
             }
 
-            if ( ( p.Item.Flags & (int)SequenceItem.Flag.Animated ) != 0 )
+            if ( ( p.Item.Flags & (int)SequenceItem.Flag.Animate ) != 0 )
             {
                 // The mesh switches between the two forms once per AnimationSpeed seconds: even
                 // periods show the main mesh, odd periods show the other.
@@ -552,7 +552,7 @@ public class PlateManager : MonoBehaviour
             pos = new Vector3( si.Offset.x * gridSize.x, si.Offset.y * gridSize.y, m_SpawnZ );
         }
 
-        if ( (si.Flags & (int)SequenceItem.Flag.Animated) != 0 && AllowAnimatedPlates == false )
+        if ( (si.Flags & (int)SequenceItem.Flag.Animate) != 0 && AllowAnimatedPlates == false )
         {
             // Animated items, when not allowed, are moved 1000 units down instead of being
             // skipped, so the sequence timing is unchanged.

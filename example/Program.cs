@@ -1,0 +1,156 @@
+// The start: builds the scene, starts it and plays the engine's part, reading one command a line
+// from standard input and printing the screen after each.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+
+public static class Program
+{
+	public static void Main(string[] args)
+	{
+		Scene.Reset();
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--no-gyro") SystemInfo.supportsGyroscope = false;
+			else if (args[i] == "--fps") Engine.PhoneFrameRate = int.Parse(args[++i]);
+			else if (args[i] == "--prefs") PlayerPrefs.Folder = args[++i];
+			else { Console.Error.WriteLine("usage: example [--no-gyro] [--fps N] [--prefs DIR]"); return; }
+		}
+
+		Scene.Build();
+		Engine.Start();
+		Engine.Frame();
+		Console.WriteLine(Screen());
+
+		string line;
+		while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line == string.Empty) continue;
+			if (line == "quit") break;
+			Console.WriteLine("> " + line);
+			Console.WriteLine(Command(line) ?? Screen());
+		}
+		Engine.Quit();
+	}
+
+	/// <summary>Carries out one command; returns an error text, or null when done.</summary>
+	public static string Command(string line)
+	{
+		string[] words = line.Split(' ', 2);
+		string rest = words.Length > 1 ? words[1].Trim() : string.Empty;
+		switch (words[0])
+		{
+			case "wait":
+				Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture));
+				return null;
+			case "tap":
+				if (rest == string.Empty) Engine.Tap();
+				else if (!PhoneDialog.Answer(rest) && !Press(rest)) return "nothing to tap: " + rest;
+				break;
+			case "slide":
+				UISlider slider = UIObject.All.OfType<UISlider>().FirstOrDefault(s => IsVisible(s));
+				if (slider == null) return "no slider on screen";
+				slider.Slide(float.Parse(rest, CultureInfo.InvariantCulture));
+				break;
+			case "tilt":
+				float[] xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+					.Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+				Input.gyro.attitude = Quaternion.Euler(xy[0], xy[1], 0f);
+				break;
+			case "key":
+				Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest));
+				break;
+			case "pause":
+				Engine.Pause(true);
+				break;
+			case "resume":
+				Engine.Pause(false);
+				break;
+			default:
+				return "commands: wait SECONDS, tap [LABEL], slide VALUE, tilt X Y, key Escape, pause, resume, quit";
+		}
+		Engine.Frame();
+		return null;
+	}
+
+	static bool Active(string name)
+	{
+		GameObject go = Engine.Objects.FirstOrDefault(o => o.name == name);
+		return go != null && go.activeInHierarchy;
+	}
+
+	static bool IsVisible(UIObject o)
+	{
+		return Active("UI") && Active("UIToolkit") && o.Visible;
+	}
+
+	static string Sprite(string label)
+	{
+		return label.EndsWith(".png") ? label.Substring(0, label.Length - 4) : label;
+	}
+
+	/// <summary>Presses the visible button whose sprite is the label, or the one that the text lies on.</summary>
+	static bool Press(string label)
+	{
+		var visible = UIObject.All.Where(IsVisible).ToList();
+		UIButton button = visible.OfType<UIButton>().FirstOrDefault(b => b.Label == label || Sprite(b.Label) == label);
+		UITextInstance text = visible.OfType<UITextInstance>().FirstOrDefault(t => t.Label == label);
+		if (button == null && text != null)
+		{
+			button = text.parentUIObject as UIButton;
+			if (button == null || !IsVisible(button))
+				button = visible.OfType<UIButton>()
+					.OrderBy(b => (b.ScreenPosition - text.ScreenPosition).sqrMagnitude).FirstOrDefault();
+		}
+		if (button == null) return false;
+		button.Press();
+		return true;
+	}
+
+	/// <summary>What the phone shows: the visible UI top to bottom, dialogs, audio, the player and the guide.</summary>
+	public static string Screen()
+	{
+		var lines = new List<string>();
+		foreach (UIObject o in UIObject.All.Where(IsVisible)
+			.OrderBy(o => Math.Round(o.ScreenPosition.y, 1)).ThenBy(o => o.ScreenPosition.x))
+		{
+			if (o is UITextInstance) lines.Add("  \"" + o.Label.Replace("\n", " / ") + "\"");
+			else if (o is UISlider) lines.Add("  slider " + ((UISlider)o).value.ToString("0.00", CultureInfo.InvariantCulture));
+			else if (o is UIButton && Sprite(o.Label) != "emptyUp") lines.Add("  [" + Sprite(o.Label) + "]");
+			else if (!(o is UIButton)) lines.Add("  (" + Sprite(o.Label) + ")");
+		}
+		foreach (PhoneDialog d in PhoneDialog.Open)
+			lines.Add("  dialog: " + d.Title + ": " + d.Message.Replace("\n", " ") +
+				(d.Buttons.Length > 0 ? " [" + string.Join("] [", d.Buttons) + "]" : string.Empty));
+
+		var playing = Engine.Objects.Where(o => o.GetComponent<AudioSource>() != null && o.GetComponent<AudioSource>().isPlaying)
+			.Select(o => o.name);
+		lines.Add("  audio: " + string.Join(", ", playing));
+
+		GameObject player = GameObject.Find("Player");
+		if (player != null)
+			lines.Add("  player: " + Format(player.transform.position));
+		lines.Add("  guide: " + Guide());
+		return string.Join(Environment.NewLine, lines);
+	}
+
+	static string Guide()
+	{
+		Vectrosity.VectorLine guide = Vectrosity.VectorLine.Find("Guide");
+		GameObject go = GameObject.Find("Vector Guide");
+		if (guide == null || go == null || !go.GetComponent<MeshRenderer>().enabled || guide.drawEnd < guide.drawStart)
+			return "off";
+		var rects = new List<string>();
+		for (int i = guide.drawStart; i + 9 <= guide.drawEnd; i += 10)
+			rects.Add(Format(guide.points3[i]) + " to " + Format(guide.points3[i + 3]));
+		return string.Join("; ", rects);
+	}
+
+	static string Format(Vector3 v)
+	{
+		return string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0}, {2:0.0})", v.x, v.y, v.z);
+	}
+}
