@@ -860,7 +860,7 @@ public class UIController : MonoBehaviour {
                     m_HelpButton.hidden = true;
                 break;
                 case ButtonMode.Info:
-                    m_HomeButton.hidden = !mIsTVOut;
+                    m_HomeButton.hidden = mIsTVOut;
                     m_SettingsButton.hidden = true;
                     m_InfoButton.hidden = true;
                     m_LeaderboardsButton.hidden = true;
@@ -868,7 +868,7 @@ public class UIController : MonoBehaviour {
                     m_HelpButton.hidden = false;
                 break;
                 case ButtonMode.Settings:
-                    m_HomeButton.hidden = !mIsTVOut;
+                    m_HomeButton.hidden = mIsTVOut;
                     m_SettingsButton.hidden = true;
                     m_InfoButton.hidden = true;
                     m_LeaderboardsButton.hidden = true;
@@ -876,7 +876,7 @@ public class UIController : MonoBehaviour {
                     m_HelpButton.hidden = true;
                 break;
                 case ButtonMode.GameOver:
-                    m_HomeButton.hidden = !mIsTVOut;
+                    m_HomeButton.hidden = mIsTVOut;
                     m_SettingsButton.hidden = false;
                     m_InfoButton.hidden = true;
                     m_LeaderboardsButton.hidden = !m_ShowGameCenterButtons;
