@@ -72,6 +72,5 @@ namespace UnityEngine
             return null;
         }
 
-        public static T Load<T>(string name) where T : Object { return Load(name) as T; }
     }
 }

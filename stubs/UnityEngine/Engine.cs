@@ -53,7 +53,7 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    // A running coroutine. Yielding one waits until it ends.
+    // A running coroutine.
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
@@ -69,9 +69,7 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get { return (float)Engine.s_Time; } }
-        public static float realtimeSinceStartup { get { return (float)Engine.s_RealTime; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
@@ -79,7 +77,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.Out.WriteLine(message == null ? "Null" : message.ToString()); }
-        public static void LogWarning(object message) { Log("Warning: " + message); }
         public static void LogError(object message) { Log("Error: " + message); }
         public static void Break() { Log("Debug.Break"); }
     }
@@ -117,7 +114,6 @@ namespace UnityEngine
             s_Time = 0;
             s_RealTime = 0;
             Time.deltaTime = 0f;
-            Time.unscaledDeltaTime = 0f;
             Time.timeScale = 1f;
             Time.frameCount = 0;
             Application.targetFrameRate = 60;
@@ -148,7 +144,6 @@ namespace UnityEngine
             if (PhoneFrameRate > 0 && PhoneFrameRate < rate) rate = PhoneFrameRate;
             float unscaled = 1f / rate;
             Time.frameCount++;
-            Time.unscaledDeltaTime = unscaled;
             Time.deltaTime = unscaled * Time.timeScale;
             s_RealTime += unscaled;
             s_Time += Time.deltaTime;
@@ -166,7 +161,6 @@ namespace UnityEngine
             {
                 if (c.m_Done || c.m_LastFrame == Time.frameCount || c.m_Waiting is WaitForEndOfFrame) continue;
                 if (c.m_Waiting is WaitForSeconds && s_Time + 1e-6 < c.m_ResumeAt) continue;
-                if (c.m_Waiting is Coroutine other && !other.m_Done) continue;
                 Step(c);
             }
             foreach (Coroutine c in s_Coroutines.ToArray())

@@ -213,29 +213,8 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
-        readonly List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
-
         public Vector3[] vertices { get; set; } = new Vector3[0];
-
-        // All the sub-meshes' triangles; setting it leaves one sub-mesh.
-        public int[] triangles
-        {
-            get { List<int> all = new List<int>(); foreach (int[] t in m_SubMeshes) all.AddRange(t); return all.ToArray(); }
-            set { m_SubMeshes.Clear(); m_SubMeshes.Add((int[])value.Clone()); }
-        }
-
-        public int subMeshCount
-        {
-            get { return m_SubMeshes.Count; }
-            set
-            {
-                while (m_SubMeshes.Count > value) m_SubMeshes.RemoveAt(m_SubMeshes.Count - 1);
-                while (m_SubMeshes.Count < value) m_SubMeshes.Add(new int[0]);
-            }
-        }
-
-        public void SetTriangles(int[] triangles, int submesh) { m_SubMeshes[submesh] = (int[])triangles.Clone(); }
-        public int[] GetTriangles(int submesh) { return (int[])m_SubMeshes[submesh].Clone(); }
+        public int[] triangles { get; set; } = new int[0];
     }
 
     public sealed class MeshFilter : Component
