@@ -114,8 +114,14 @@ public static class Program
 	public static string Screen()
 	{
 		var lines = new List<string>();
-		foreach (UIObject o in UIObject.All.Where(IsVisible)
-			.OrderBy(o => Math.Round(o.ScreenPosition.y, 1)).ThenBy(o => o.ScreenPosition.x))
+		// Top to bottom; elements within 0.02 of a row's first one share its row, left to right.
+		var rows = new List<List<UIObject>>();
+		foreach (UIObject o in UIObject.All.Where(IsVisible).OrderBy(o => o.ScreenPosition.y))
+		{
+			if (rows.Count == 0 || o.ScreenPosition.y - rows[rows.Count - 1][0].ScreenPosition.y > 0.02f) rows.Add(new List<UIObject>());
+			rows[rows.Count - 1].Add(o);
+		}
+		foreach (UIObject o in rows.SelectMany(r => r.OrderBy(o => o.ScreenPosition.x)))
 		{
 			if (o is UITextInstance) lines.Add("  \"" + o.Label.Replace("\n", " / ") + "\"");
 			else if (o is UISlider) lines.Add("  slider " + ((UISlider)o).value.ToString("0.00", CultureInfo.InvariantCulture));
