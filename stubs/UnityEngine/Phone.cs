@@ -97,8 +97,9 @@ namespace UnityEngine
     {
         public static int targetFrameRate { get; set; } = 60;
         public static bool isEditor { get { return false; } }
-        public static bool genuineCheckAvailable { get { return true; } }
-        public static bool genuine { get { return true; } }
+        // No store is here to vouch for the build, so the genuine check is not available.
+        public static bool genuineCheckAvailable { get { return false; } }
+        public static bool genuine { get { return false; } }
 
         // Asks the driver to stop; Engine.Quit sends OnApplicationQuit.
         public static void Quit()
