@@ -51,7 +51,7 @@ public static class Program
 				else if (!PhoneDialog.Answer(rest) && !Press(rest)) return "nothing to tap: " + rest;
 				break;
 			case "slide":
-				UISlider slider = UIObject.All.OfType<UISlider>().FirstOrDefault(s => IsVisible(s));
+				UISlider slider = Visible().OfType<UISlider>().FirstOrDefault();
 				if (slider == null) return "no slider on screen";
 				slider.Slide(float.Parse(rest, CultureInfo.InvariantCulture));
 				break;
@@ -82,9 +82,11 @@ public static class Program
 		return go != null && go.activeInHierarchy;
 	}
 
-	static bool IsVisible(UIObject o)
+	/// <summary>The elements on screen: none while the UI or UIToolkit object is inactive.</summary>
+	static List<UIObject> Visible()
 	{
-		return Active("UI") && Active("UIToolkit") && o.Visible;
+		if (!Active("UI") || !Active("UIToolkit")) return new List<UIObject>();
+		return UIObject.All.Where(o => o.Visible).ToList();
 	}
 
 	static string Sprite(string label)
@@ -95,13 +97,13 @@ public static class Program
 	/// <summary>Presses the visible button whose sprite is the label, or the one that the text lies on.</summary>
 	static bool Press(string label)
 	{
-		var visible = UIObject.All.Where(IsVisible).ToList();
+		var visible = Visible();
 		UIButton button = visible.OfType<UIButton>().FirstOrDefault(b => b.Label == label || Sprite(b.Label) == label);
 		UITextInstance text = visible.OfType<UITextInstance>().FirstOrDefault(t => t.Label == label);
 		if (button == null && text != null)
 		{
 			button = text.parentUIObject as UIButton;
-			if (button == null || !IsVisible(button))
+			if (button == null || !visible.Contains(button))
 				button = visible.OfType<UIButton>()
 					.OrderBy(b => (b.ScreenPosition - text.ScreenPosition).sqrMagnitude).FirstOrDefault();
 		}
@@ -116,7 +118,7 @@ public static class Program
 		var lines = new List<string>();
 		// Top to bottom; elements within 0.02 of a row's first one share its row, left to right.
 		var rows = new List<List<UIObject>>();
-		foreach (UIObject o in UIObject.All.Where(IsVisible).OrderBy(o => o.ScreenPosition.y))
+		foreach (UIObject o in Visible().OrderBy(o => o.ScreenPosition.y))
 		{
 			if (rows.Count == 0 || o.ScreenPosition.y - rows[rows.Count - 1][0].ScreenPosition.y > 0.02f) rows.Add(new List<UIObject>());
 			rows[rows.Count - 1].Add(o);
