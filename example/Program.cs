@@ -82,10 +82,12 @@ public static class Program
 		return go != null && go.activeInHierarchy;
 	}
 
-	/// <summary>The elements on screen: none while the UI or UIToolkit object is inactive.</summary>
+	/// <summary>The elements on screen: none while the UI or UIToolkit object is inactive or the UI camera is off.</summary>
 	static List<UIObject> Visible()
 	{
-		if (!Active("UI") || !Active("UIToolkit")) return new List<UIObject>();
+		GameObject uiCamera = Engine.Objects.FirstOrDefault(o => o.name == "UICamera");
+		if (!Active("UI") || !Active("UIToolkit") || uiCamera == null || !uiCamera.GetComponent<Camera>().enabled)
+			return new List<UIObject>();
 		return UIObject.All.Where(o => o.Visible).ToList();
 	}
 

@@ -177,6 +177,8 @@ public class SaveTests
 		string screen = Play.Do("wait 1");
 		Assert.Contains("dialog: Input Error!: No gyroscope sensor was detected. Ztatiq is not compatible with your device. [Quit]", screen);
 		Assert.Contains("system_message type=input_error", FlurryHelper.Events);
+		Assert.DoesNotContain("PLAY", screen);
+		Assert.Equal("nothing to tap: PLAY", Program.Command("tap PLAY"));
 		Play.Do("tap Quit");
 		Assert.True(Engine.QuitRequested);
 	}
