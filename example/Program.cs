@@ -76,17 +76,11 @@ public static class Program
 		return null;
 	}
 
-	static bool Active(string name)
-	{
-		GameObject go = Engine.Objects.FirstOrDefault(o => o.name == name);
-		return go != null && go.activeInHierarchy;
-	}
-
 	/// <summary>The elements on screen: none while the UI or UIToolkit object is inactive or the UI camera is off.</summary>
 	static List<UIObject> Visible()
 	{
-		GameObject uiCamera = Engine.Objects.FirstOrDefault(o => o.name == "UICamera");
-		if (!Active("UI") || !Active("UIToolkit") || uiCamera == null || !uiCamera.GetComponent<Camera>().enabled)
+		GameObject uiCamera = GameObject.Find("UICamera");
+		if (GameObject.Find("UI") == null || GameObject.Find("UIToolkit") == null || uiCamera == null || !uiCamera.GetComponent<Camera>().enabled)
 			return new List<UIObject>();
 		return UIObject.All.Where(o => o.Visible).ToList();
 	}
