@@ -76,9 +76,7 @@ public class Materials : MonoBehaviour {
 		
 		var colors = new Color[kNUM_COLORS];
 		for (int i = 0; i < kNUM_COLORS; ++i) {
-			Color a = m_BlendFrom[i];
-			Color b = m_BlendTo[i];
-			colors[i] = new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, 1.0f);
+			colors[i] = Color.Lerp(m_BlendFrom[i], m_BlendTo[i], t);
 		}
 		
 		m_Blending = t < 1.0f;
