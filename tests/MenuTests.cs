@@ -160,5 +160,12 @@ public class MenuTests
 		AssertTitle(screen, false);
 		Play.Do("pause");
 		AssertTitle(Play.Do("resume"), false);
+
+		Play.Start();
+		PlayGameServices.AuthenticationFails = true;
+		PlayGameServices.FailureMessage = "Unknown error";
+		screen = Play.Do("wait 1");
+		Assert.DoesNotContain("dialog: Not Signed In", screen);
+		AssertTitle(screen, false);
 	}
 }

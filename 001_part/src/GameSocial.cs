@@ -191,6 +191,10 @@ public class GameSocialSignIn : MonoBehaviour
 			Native.Alert("Not Signed In", "Leaderboards and achievements will be disabled", OnAuthenticateFailureDialogDismiss);
 			FlurryHelper.LogEvent("system_message", "type", "signin_failure", false);
 		}
+		else
+		{
+			m_WantUIActive = true;
+		}
 	}
 
 	void OnAuthenticateFailureDialogDismiss()

@@ -1,11 +1,12 @@
 // Stands in for Prime31's Play Games plug-in: sign-in, achievements, leaderboard and toast settings.
-// Sign-in succeeds unless a test sets AuthenticationFails.
+// Sign-in succeeds unless a test sets AuthenticationFails; FailureMessage, if set, is the message it fails with.
 using System.Collections.Generic;
 using UnityEngine;
 
 public static class PlayGameServices
 {
 	public static bool AuthenticationFails;
+	public static string FailureMessage;
 	public static List<string> UnlockedAchievements = new List<string>();
 	public static List<long> SubmittedScores = new List<long>();
 	public static GPGToastPlacement WelcomeBackToastPlacement, AchievementToastPlacement;
@@ -16,7 +17,7 @@ public static class PlayGameServices
 	{
 		signedIn = !AuthenticationFails;
 		if (signedIn) GPGManager.AuthenticationSucceeded("Signed in");
-		else GPGManager.AuthenticationFailed("Sign-in failed: no connection to Play Games");
+		else GPGManager.AuthenticationFailed(FailureMessage ?? "Sign-in failed: no connection to Play Games");
 	}
 
 	public static bool isSignedIn() { return signedIn; }
@@ -60,6 +61,7 @@ public static class PlayGameServices
 	public static void Reset()
 	{
 		AuthenticationFails = signedIn = false;
+		FailureMessage = null;
 		UnlockedAchievements.Clear();
 		SubmittedScores.Clear();
 		WelcomeBackToastPlacement = AchievementToastPlacement = default;
