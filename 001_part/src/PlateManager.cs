@@ -488,6 +488,7 @@ public class PlateManager : MonoBehaviour
         {
             p.Filter.mesh = m_EndPlate.GetComponent<MeshFilter>().mesh;
             p.Render.sharedMaterials = m_Materials.StandardMaterials;
+            p.TransMats = null;
             p.IsZtatiq = false;
             p.IsEndObject = true;
             p.Item = m_EndItem;
@@ -496,6 +497,7 @@ public class PlateManager : MonoBehaviour
 
             Vector3 pos = new Vector3( 0.0f, 0.0f, m_SpawnZ );
             p.XForm.position = pos;
+            p.XForm.rotation = Quaternion.Euler( 0.0f, 0.0f, 0.0f );
 
             // Each end object moves the spawn point back one eighth note so they follow in a row.
             m_SpawnZ += Globals.IntervalToDistance( Globals.Interval.EighthNote );
