@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -13,8 +14,12 @@ public static class Play
 {
 	public static StringWriter Log;
 
-	public static string Start(string prefs = null, bool gyro = true, int fps = 0)
+	/// <summary>A phone's regional settings that write 0.5 as "0,5".</summary>
+	public static readonly CultureInfo CommaDecimals = new CultureInfo("de-DE");
+
+	public static string Start(string prefs = null, bool gyro = true, int fps = 0, CultureInfo culture = null)
 	{
+		CultureInfo.CurrentCulture = culture ?? CultureInfo.InvariantCulture;
 		Log = new StringWriter();
 		Console.SetOut(Log);
 		Scene.Reset();

@@ -43,7 +43,7 @@ public class SaveTests
 	[Fact]
 	public void Job13_WhatOneStartSavesTheNextReads_LaunchCountOneUp()
 	{
-		string folder = Play.Start();
+		string folder = Play.Start(culture: Play.CommaDecimals);
 		int launches = Prefs.NumAppLaunches;
 		Prefs.HighScore = 4321;
 		Prefs.GamesPlayed = 12;
@@ -96,6 +96,12 @@ public class SaveTests
 		Assert.False(Prefs.HasPlayedTutorial);
 		Assert.Equal(0.5f, Prefs.Sensitivity);
 		Assert.Contains("user_install version=" + Bundle.Version + " genuine=True", FlurryHelper.Events);
+
+		PlayerPrefs.SetString("data", "not base64");
+		PlayerPrefs.Save();
+		Play.Start(folder);
+		Assert.Contains("Prefs: decryption error", Play.Log.ToString());
+		Assert.False(Prefs.GetLevelAchievementState(0));
 	}
 
 	static string RateSave(string games)

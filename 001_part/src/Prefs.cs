@@ -3,6 +3,7 @@
 using UnityEngine;
 
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Security.Cryptography;
 using MiniJSON;
@@ -214,9 +215,14 @@ public class Prefs : MonoBehaviour {
 			Debug.Log("Prefs: no data found, setting default");
 			SetDefaults();
 		} else {
-			// decode base64 to bytes, then decrypt bytes to json string
-			byte[] encData = System.Convert.FromBase64String(b64);
-			byte[] decData = m_AES.Decrypt(encData);
+			// decode base64 to bytes, then decrypt bytes to json string; a save that is not base64
+			// leaves decData null like one that will not decrypt
+			byte[] decData = null;
+			try {
+				byte[] encData = System.Convert.FromBase64String(b64);
+				decData = m_AES.Decrypt(encData);
+			} catch (System.FormatException) {
+			}
 				
 			if (decData == null) {
 				Debug.Log("Prefs: decryption error, no data returned");
@@ -238,7 +244,7 @@ public class Prefs : MonoBehaviour {
 					
 					m_TimePlayed = 0.0f;
 					if (dict.TryGetValue(TIME_KEY, out value))
-						m_TimePlayed = float.Parse((string)value);
+						m_TimePlayed = float.Parse((string)value, CultureInfo.InvariantCulture);
 					
 					m_GamesPlayed = 0;
 					if (dict.TryGetValue(GAMES_KEY, out value))
@@ -246,7 +252,7 @@ public class Prefs : MonoBehaviour {
 					
 					m_InputSensitivity = 0.5f;
 					if (dict.TryGetValue(SENS_KEY, out value))
-						m_InputSensitivity = float.Parse((string)value);
+						m_InputSensitivity = float.Parse((string)value, CultureInfo.InvariantCulture);
 					
 					m_MultiplierAchievements = "abc";
 					if (dict.TryGetValue(MULT_ACH_KEY, out value))
@@ -331,16 +337,17 @@ public class Prefs : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Every field is written with ToString and read back with int, float or bool Parse, so any new
-	/// field must round-trip the same way.
+	/// Every field is written with ToString and read back with int, float or bool Parse, floats in the
+	/// invariant culture so a save reads the same under any locale; any new field must round-trip the
+	/// same way.
 	/// </summary>
 	private void SavePrefs() {
 		// build json string first
 		Dictionary<string, string> dict = new Dictionary<string, string>();
 		dict.Add(SCORE_KEY, m_HighScore.ToString());
-		dict.Add(TIME_KEY, m_TimePlayed.ToString());
+		dict.Add(TIME_KEY, m_TimePlayed.ToString(CultureInfo.InvariantCulture));
 		dict.Add(GAMES_KEY, m_GamesPlayed.ToString());
-		dict.Add(SENS_KEY, m_InputSensitivity.ToString());
+		dict.Add(SENS_KEY, m_InputSensitivity.ToString(CultureInfo.InvariantCulture));
 		dict.Add(MULT_ACH_KEY, m_MultiplierAchievements);
 		dict.Add(LEVEL_ACH_KEY, m_LevelAchievements);
 		dict.Add(TUTORIAL_KEY, m_PlayedTutorial.ToString());
