@@ -96,7 +96,7 @@ public class LevelTests
 	[Fact]
 	public void Job16_SequenceFiles()
 	{
-		Play.Start();
+		Play.Start(culture: Play.CommaDecimals);
 		var sm = Seqs;
 		var keys = new HashSet<string>();
 		var defaults = "message= palette= length= bpm= speed= audio= endobj= random=true first=-1 guidemax=1 guidefade=1 platefade=0.25 transalpha=0.47058824"

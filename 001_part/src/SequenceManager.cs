@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 
 /// <summary>
 /// Per-level settings read from the first line of a sequence resource; fields left out keep the
@@ -221,7 +222,7 @@ public class SequenceManager : MonoBehaviour {
 				string p = param_val[1];
 				desc.Palette = p.Trim(new char[] { '"' });
 			} else if (param_val[0] == "length") {
-				desc.Length = float.Parse(param_val[1]);
+				desc.Length = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "random") {
 				// A "random" key without a value or with anything other than "true" selects
 				// ordered playback.
@@ -234,21 +235,21 @@ public class SequenceManager : MonoBehaviour {
 				GameObject go = GameObject.Find(w.Trim(new char[] { '"' }));
 				desc.Music = go.GetComponent<AudioSource>();
 			} else if (param_val[0] == "bpm") {
-				desc.BPM = float.Parse(param_val[1]);
+				desc.BPM = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "speed") {
-				desc.Speed = float.Parse(param_val[1]);
+				desc.Speed = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "endobj") {
 				string w = param_val[1];
 				GameObject go = GameObject.Find(w.Trim(new char[] { '"' }));
 				desc.EndObject = go;
 			} else if (param_val[0] == "guidemax") {
-				desc.GuideMaxZBeats = float.Parse(param_val[1]);
+				desc.GuideMaxZBeats = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "guidefade") {
-				desc.GuideFadeZBeats = float.Parse(param_val[1]);
+				desc.GuideFadeZBeats = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "platefade") {
-				desc.PlateFadeBeats = float.Parse(param_val[1]);
+				desc.PlateFadeBeats = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "transalpha") {
-				desc.TransAlpha = float.Parse(param_val[1]);
+				desc.TransAlpha = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "first") {
 				desc.FirstSequence = int.Parse(param_val[1]);
 			} else if (param_val[0] == string.Empty) {
@@ -383,33 +384,33 @@ public class SequenceManager : MonoBehaviour {
 			if (param_val.Length == 1 && param_val[0] != string.Empty && param_val[0] != "noquant") {
 				InitGameObject(item, param_val[0]);
 			} else if (param_val[0] == "speed") {
-				item.Speed = float.Parse(param_val[1]);
+				item.Speed = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "rotate") {
 				string[] rot = param_val[1].Split(',');
 				if (rot.Length == 1) {
 					// One value sets a constant rotation held in z; four values set a relative
 					// rotation; any other count is ignored.
-					item.RotateParams = new Vector4(0.0f, 0.0f, float.Parse(rot[0]), 0.0f);
+					item.RotateParams = new Vector4(0.0f, 0.0f, float.Parse(rot[0], CultureInfo.InvariantCulture), 0.0f);
 					item.Flags |= (int)SequenceItem.Flag.RotateConstant;					
 				} else if (rot.Length == 4) {
-					item.RotateParams = new Vector4(float.Parse(rot[0]), float.Parse(rot[1]),
-						float.Parse(rot[2]), float.Parse(rot[3]));
+					item.RotateParams = new Vector4(float.Parse(rot[0], CultureInfo.InvariantCulture), float.Parse(rot[1], CultureInfo.InvariantCulture),
+						float.Parse(rot[2], CultureInfo.InvariantCulture), float.Parse(rot[3], CultureInfo.InvariantCulture));
 					item.Flags |= (int)SequenceItem.Flag.Rotate;
 				}
 			} else if (param_val[0] == "translate") {
 				string[] trans = param_val[1].Split(',');
 				Vector4 v;
-				v.x = float.Parse(trans[0]);
-				v.y = float.Parse(trans[1]);
-				v.z = float.Parse(trans[2]);
-				v.w = float.Parse(trans[3]);
+				v.x = float.Parse(trans[0], CultureInfo.InvariantCulture);
+				v.y = float.Parse(trans[1], CultureInfo.InvariantCulture);
+				v.z = float.Parse(trans[2], CultureInfo.InvariantCulture);
+				v.w = float.Parse(trans[3], CultureInfo.InvariantCulture);
 				item.TranslateParams = v;
 				item.Flags |= (int)SequenceItem.Flag.Translate;
 			} else if (param_val[0] == "offset") {
 				string[] o = param_val[1].Split(',');
 				Vector2 v;
-				v.x = float.Parse(o[0]);
-				v.y = float.Parse(o[1]);
+				v.x = float.Parse(o[0], CultureInfo.InvariantCulture);
+				v.y = float.Parse(o[1], CultureInfo.InvariantCulture);
 				item.Offset = v;
 			} else if (param_val[0] == "interval") {
 				if (param_val[1] == "thirtysecond") {
@@ -451,7 +452,7 @@ public class SequenceManager : MonoBehaviour {
 				item.RenderMesh_alt = go.GetComponent<MeshFilter>().mesh;
 				// The second alt value is stored as its reciprocal, e.g. 0.5 gives 2.0; 0 gives
 				// infinity.
-				item.AnimationSpeed = 1.0f / float.Parse(alt_props[1]);
+				item.AnimationSpeed = 1.0f / float.Parse(alt_props[1], CultureInfo.InvariantCulture);
 				item.Flags |= (int)SequenceItem.Flag.Animate;
 					
 			} else if (param_val[0] == string.Empty) {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 public class TMXLoader : MonoBehaviour
 {
@@ -47,8 +48,8 @@ public class TMXLoader : MonoBehaviour
 		int width = int.Parse(map.GetAttribute("width"));
 		int height = int.Parse(map.GetAttribute("height"));
 		float tile = m_GridScale * m_LocalScale;
-		float toX = tile / float.Parse(map.GetAttribute("tilewidth"));		// pixels to world units
-		float toY = tile / float.Parse(map.GetAttribute("tileheight"));
+		float toX = tile / float.Parse(map.GetAttribute("tilewidth"), CultureInfo.InvariantCulture);		// pixels to world units
+		float toY = tile / float.Parse(map.GetAttribute("tileheight"), CultureInfo.InvariantCulture);
 		float left = -0.5f * width * tile;
 		float top = 0.5f * height * tile;
 
@@ -59,10 +60,10 @@ public class TMXLoader : MonoBehaviour
 		{
 			if (NumSafeAreas == kMAX_SAFE_AREAS)
 				break;
-			float halfW = 0.5f * float.Parse(o.GetAttribute("width")) * toX;
-			float halfH = 0.5f * float.Parse(o.GetAttribute("height")) * toY;
-			SafeAreas[NumSafeAreas] = new Vector4(left + float.Parse(o.GetAttribute("x")) * toX + halfW,
-				top - float.Parse(o.GetAttribute("y")) * toY - halfH, halfW, halfH);
+			float halfW = 0.5f * float.Parse(o.GetAttribute("width"), CultureInfo.InvariantCulture) * toX;
+			float halfH = 0.5f * float.Parse(o.GetAttribute("height"), CultureInfo.InvariantCulture) * toY;
+			SafeAreas[NumSafeAreas] = new Vector4(left + float.Parse(o.GetAttribute("x"), CultureInfo.InvariantCulture) * toX + halfW,
+				top - float.Parse(o.GetAttribute("y"), CultureInfo.InvariantCulture) * toY - halfH, halfW, halfH);
 			SafeAreaIsZtatiq[NumSafeAreas] = o.GetAttribute("type") == "ztatiq";
 			NumSafeAreas++;
 		}
