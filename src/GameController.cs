@@ -117,7 +117,7 @@ public class GameController : MonoBehaviour {
 		// all mobile devices are 3:2, our tablet aspect ratio is wider than 3:2.
 		// so adjust the FOV of the camera to get a constant horizontal FOV.
 		float desiredFOV = mainCamera.fieldOfView;
-		float aspect = (float)Screen.width / (float)Screen.height;
+		float aspect = (float)Screen.width / Screen.height;
 		// Only screens narrower than 3:2 get a wider vertical FOV. For example, at 4:3 (1.333) a
 		// 60 degree FOV becomes 60*1.5/1.333 = 67.5.
 		if(aspect < 1.5f)
@@ -551,7 +551,7 @@ public class GameController : MonoBehaviour {
 		// The end of the full sequence is Length*4 beats after the level started. The player keeps
 		// speeding up by kGAME_BPM per second until then, so the next level's music starts on the
 		// bar.
-		float endTime = ((float)desc.Length * 4f) * Globals.SecondsPerBeat() + m_LevelStartTime;
+		float endTime = (desc.Length * 4f) * Globals.SecondsPerBeat() + m_LevelStartTime;
 		while(Time.time < endTime)
 		{
 			Globals.GlobalGameSpeed += kGAME_BPM * Time.deltaTime;
@@ -593,7 +593,7 @@ public class GameController : MonoBehaviour {
 		SequenceDesc desc = m_SequenceManager.Descriptors[m_Level];
 		// Eight beats (two bars) beyond the final sequence are allowed for the end plate approach
 		// and the whiteout before the completion screen.
-		float endTime = (((float)desc.Length * 4f) + 8f) * Globals.SecondsPerBeat() + m_LevelStartTime;
+		float endTime = ((desc.Length * 4f) + 8f) * Globals.SecondsPerBeat() + m_LevelStartTime;
 	
 		while(end.transform.position.z > 20f)
 		{
@@ -924,7 +924,7 @@ public class GameController : MonoBehaviour {
 		// The level runs one bar (4 beats) short of the sequence. The remaining bar is covered by
 		// StartNextLevel or GameComplete, which measure their end time from m_LevelStartTime. With
 		// Length 16, the game runs for (64 - 4) beats.
-		m_LevelTime = (((float)desc.Length * 4f) - 4f) * Globals.SecondsPerBeat();
+		m_LevelTime = ((desc.Length * 4f) - 4f) * Globals.SecondsPerBeat();
 		
 		m_LevelStartTime = Time.time;
 		
@@ -993,7 +993,7 @@ public class GameController : MonoBehaviour {
 		m_SequenceManager.SetLevel(12);
 		m_PlateManager.SetLevel(12);
 		
-		m_LevelTime = (((float)desc.Length * 4f) - 4f) * Globals.SecondsPerBeat();
+		m_LevelTime = ((desc.Length * 4f) - 4f) * Globals.SecondsPerBeat();
 		
 		m_LevelStartTime = Time.time;
 		

@@ -118,7 +118,7 @@ public static class GameSocial
 	{
 		if(m_SignInHandler.IsSignedIn() == true)
 		{
-			PlayGameServices.submitScore(m_AndroidLeaderboardId, (System.Int64)score);
+			PlayGameServices.submitScore(m_AndroidLeaderboardId, score);
 		}
 	}
 

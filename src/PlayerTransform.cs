@@ -238,13 +238,13 @@ public partial class PlayerTransform : MonoBehaviour
         m_SizePulse = m_ColorPulse;
         // The colour pulse runs one full cosine cycle per beat, scaled to the range 0.6 to 1.0. At
         // half a beat, cos(pi) = -1 gives 0.6.
-        m_ColorPulse = UnityEngine.Mathf.Cos(UnityEngine.Mathf.PI * 2.0F * m_ColorPulse);
+        m_ColorPulse = Mathf.Cos(Mathf.PI * 2.0F * m_ColorPulse);
         m_ColorPulse = 0.2F * m_ColorPulse + 0.8F;
 
         // The size pulse uses half a cosine cycle per beat. It falls from
         // kPLAYER_COLLISION_TOLERANCE (0.35) at the beat to 0 at the next one. At half a beat it
         // is 0.175.
-        m_SizePulse = UnityEngine.Mathf.Cos(UnityEngine.Mathf.PI * m_SizePulse);
+        m_SizePulse = Mathf.Cos(Mathf.PI * m_SizePulse);
         m_SizePulse = (0.5F * m_SizePulse + 0.5F) * kPLAYER_COLLISION_TOLERANCE;
     }
 
@@ -390,7 +390,7 @@ public partial class PlayerTransform : MonoBehaviour
                     // The guide fades in linearly as the plate approaches. For example, with
                     // m_GuideFadeZ = 10 and dist = 4, alpha is 0.6. Any dist of 0 or less gives
                     // full alpha.
-                    float fadeAlpha = UnityEngine.Mathf.Clamp01((m_GuideFadeZ - dist) / m_GuideFadeZ);
+                    float fadeAlpha = Mathf.Clamp01((m_GuideFadeZ - dist) / m_GuideFadeZ);
                     alpha = kMAX_GUIDE_ALPHA * fadeAlpha;
                 }
             }
@@ -621,10 +621,10 @@ public partial class PlayerTransform : MonoBehaviour
             rot -= rot * 0.2F;
             scale -= (scale - 1.0F) * 0.1F;
 
-            m_Transform.localScale = new UnityEngine.Vector3(scale,scale,scale);
-            m_Transform.localRotation = UnityEngine.Quaternion.Euler(0.0F,0.0F,m_AnimateFlag ? rot : -rot);
+            m_Transform.localScale = new Vector3(scale,scale,scale);
+            m_Transform.localRotation = Quaternion.Euler(0.0F,0.0F,m_AnimateFlag ? rot : -rot);
 
-            yield return new UnityEngine.WaitForSeconds(UnityEngine.Time.deltaTime);
+            yield return new WaitForSeconds(Time.deltaTime);
         }
 
         yield return null;
@@ -645,12 +645,12 @@ public partial class PlayerTransform : MonoBehaviour
                 m_AutoplayBounds = bounds;
 
                 // The target lies within 10% of the area's half-extents around its centre.
-                m_AutoplayTarget.x = m_AutoplayBounds.x + UnityEngine.Random.Range(-m_AutoplayBounds.z * 0.1F,m_AutoplayBounds.z * 0.1F);
-                m_AutoplayTarget.y = m_AutoplayBounds.y + UnityEngine.Random.Range(-m_AutoplayBounds.w * 0.1F,m_AutoplayBounds.w * 0.1F);
+                m_AutoplayTarget.x = m_AutoplayBounds.x + Random.Range(-m_AutoplayBounds.z * 0.1F,m_AutoplayBounds.z * 0.1F);
+                m_AutoplayTarget.y = m_AutoplayBounds.y + Random.Range(-m_AutoplayBounds.w * 0.1F,m_AutoplayBounds.w * 0.1F);
 
                 // The noise has a random direction and a length between 1 and 3.
                 m_AutoplayNoise = Random.onUnitSphere;
-                m_AutoplayNoise *= UnityEngine.Random.Range(1.0F,3.0F);
+                m_AutoplayNoise *= Random.Range(1.0F,3.0F);
             }
         }
     }
@@ -680,8 +680,8 @@ public partial class PlayerTransform : MonoBehaviour
         {
             // The wobble grows with the squared distance to the target and disappears once the
             // cursor is on it.
-            target.x += m_AutoplayNoise.x * (distVec.SqrMagnitude() * 0.01F) + UnityEngine.Random.Range(-1.0F,1.0F);
-            target.y += m_AutoplayNoise.y * (distVec.SqrMagnitude() * 0.01F) + UnityEngine.Random.Range(-1.0F,1.0F);
+            target.x += m_AutoplayNoise.x * (distVec.SqrMagnitude() * 0.01F) + Random.Range(-1.0F,1.0F);
+            target.y += m_AutoplayNoise.y * (distVec.SqrMagnitude() * 0.01F) + Random.Range(-1.0F,1.0F);
         }
 
         // The threshold of 30 is about 5.48 units of distance. Beyond it the cursor closes in at a
@@ -689,11 +689,11 @@ public partial class PlayerTransform : MonoBehaviour
         // deltaTime, which makes it look less mechanical.
         if(distVec.SqrMagnitude() > 30.0F)
         {
-            newPos = UnityEngine.Vector2.Lerp(nowPos,target,6.0F * Time.deltaTime);
+            newPos = Vector2.Lerp(nowPos,target,6.0F * Time.deltaTime);
         }
         else
         {
-            newPos = UnityEngine.Vector2.Lerp(nowPos,target,UnityEngine.Random.Range(2.4F,4.2F) * Time.deltaTime);
+            newPos = Vector2.Lerp(nowPos,target,Random.Range(2.4F,4.2F) * Time.deltaTime);
         }
 
         m_Transform.position = new Vector3(newPos.x,newPos.y,kPLAYER_Z_POS);

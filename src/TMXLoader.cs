@@ -28,7 +28,7 @@ public class TMXLoader : MonoBehaviour
 		m_MeshRenderer = gameObject.AddComponent<MeshRenderer>();
 		// Needs an active object with exactly this name holding a Materials component, or this
 		// throws.
-		Materials materials = ( GameObject.Find( "MaterialManagerObject" ) as GameObject).GetComponent<Materials>();
+		Materials materials = GameObject.Find( "MaterialManagerObject" ).GetComponent<Materials>();
 		m_MeshRenderer.sharedMaterials = materials.StandardMaterials;
 		// Hidden after setup.
 		m_MeshRenderer.enabled = false;

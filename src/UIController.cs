@@ -234,9 +234,9 @@ public class UIController : MonoBehaviour {
     {
         Palette = "cult";
 
-        m_GameController = Globals.Find("GameControllerObject").GetComponent<GameController>() as GameController;
+        m_GameController = Globals.Find("GameControllerObject").GetComponent<GameController>();
 
-	    m_Prefs = Globals.Find("PrefsObject").GetComponent< Prefs >() as Prefs;
+	    m_Prefs = Globals.Find("PrefsObject").GetComponent<Prefs>();
 	
         m_IAP = Globals.Find("IAP").GetComponent<InAppPurchase>();
 	
@@ -585,7 +585,7 @@ public class UIController : MonoBehaviour {
     /// </summary>
     void StartButtonPressed(UIButton sender)
     {
-        GameObject gameController = UnityEngine.GameObject.Find("GameControllerObject") as GameObject;
+        GameObject gameController = GameObject.Find("GameControllerObject");
         gameController.GetComponent<GameController>().OnStartGamePressed(false);
         m_Audio.Play();
         ShowTitle = false;
@@ -598,7 +598,7 @@ public class UIController : MonoBehaviour {
         bool unlocked = m_Prefs.AllowContinue;
         if (unlocked)
         {
-            GameObject gameController = UnityEngine.GameObject.Find("GameControllerObject") as GameObject;
+            GameObject gameController = GameObject.Find("GameControllerObject");
             gameController.GetComponent<GameController>().OnStartGamePressed(true);
             m_Audio.Play();
 	}
