@@ -22,7 +22,7 @@ public class InputController : MonoBehaviour
 
 	private PlayerTransform m_PlayerTransform;
 
-	public float m_InputSensitivity
+	public float InputSensitivity
 	{
 		get; set;
 	}
@@ -75,7 +75,7 @@ public class InputController : MonoBehaviour
 
 	void Start () {
 		m_PlayerTransform = GameObject.Find("Player").GetComponent<PlayerTransform>();
-		m_InputSensitivity = GameObject.Find("PrefsObject").GetComponent<Prefs>().Sensitivity;
+		InputSensitivity = GameObject.Find("PrefsObject").GetComponent<Prefs>().Sensitivity;
 	}
 
 	void Update () 
@@ -198,7 +198,7 @@ public class InputController : MonoBehaviour
 				yaw -= m_DefaultYaw;
 			}
 
-			float sensitivity = (1.0f - m_InputSensitivity) * inputSensRange + inputSensMin;
+			float sensitivity = (1.0f - InputSensitivity) * inputSensRange + inputSensMin;
 			pitch = (2.0f * pitch) / (Mathf.PI * sensitivity);
 			yaw = (2.0f * yaw) / (Mathf.PI * sensitivity);
 

@@ -295,13 +295,13 @@ public partial class PlayerTransform : MonoBehaviour
         tan0.Normalize();
         tan1.Normalize();
 
-        float _0 = tan0.y;
+        float oldY = tan0.y;
         tan0.y = -tan0.x;
-        tan0.x = _0;
+        tan0.x = oldY;
 
-        _0 = tan1.y;
+        oldY = tan1.y;
         tan1.y = -tan1.x;
-        tan1.x = _0;
+        tan1.x = oldY;
 
         Vector3 outEdge0 = v0 - tan0 * thickness;
         Vector3 inEdge0 = v1 - tan0 * thickness;
@@ -574,8 +574,8 @@ public partial class PlayerTransform : MonoBehaviour
     {
         int i;
 
-        Color fourth = ColorB * m_ColorPulse;
-        m_PlayerLaser.SetColor(fourth);
+        Color color = ColorB * m_ColorPulse;
+        m_PlayerLaser.SetColor(color);
 
         for(i = 0;i < 4;i++)
         {
@@ -584,11 +584,11 @@ public partial class PlayerTransform : MonoBehaviour
             Color[] colors = m_CornerGlowAnimator[i].colorAnimation;
             for(int j = 0;j < 5;j++)
             {
-                fourth = colors[j];
-                fourth.r = ColorA.r;
-                fourth.g = ColorA.g;
-                fourth.b = ColorA.b;
-                colors[j] = fourth;
+                color = colors[j];
+                color.r = ColorA.r;
+                color.g = ColorA.g;
+                color.b = ColorA.b;
+                colors[j] = color;
             }
 
             m_CornerGlowAnimator[i].colorAnimation = colors; 

@@ -24,7 +24,7 @@ public class Prefs : MonoBehaviour {
 	private const string INSTALL_VERSION_KEY		= "install_version";
 	private const string CURRENT_VERSION_KEY		= "current_version";
 	private const string RATE_APP_KEY				= "rate_app";
-	private const string USER_RATED_VERSION			= "user_rated";
+	private const string USER_RATED_VERSION_KEY		= "user_rated";
 	private const string NUM_LAUNCHES_KEY			= "num_launches";
 	private const string CONTINUE_KEY				= "continue";
 	private const string CONTINUE_PROMPT_KEY		= "continue_prompt";
@@ -285,7 +285,7 @@ public class Prefs : MonoBehaviour {
 						m_RateAppOnLaunch = bool.Parse((string)value);
 						
 					m_UserRatedVersion = string.Empty;
-					if (dict.TryGetValue(USER_RATED_VERSION, out value))
+					if (dict.TryGetValue(USER_RATED_VERSION_KEY, out value))
 						m_UserRatedVersion = (string)value;
 						
 					m_NumAppLaunches = 0;
@@ -356,7 +356,7 @@ public class Prefs : MonoBehaviour {
 		// Always the running build; LoadPrefs compares it on the next launch.
 		dict.Add(CURRENT_VERSION_KEY, Bundle.Version);
 		dict.Add(RATE_APP_KEY, m_RateAppOnLaunch.ToString());
-		dict.Add(USER_RATED_VERSION, m_UserRatedVersion);
+		dict.Add(USER_RATED_VERSION_KEY, m_UserRatedVersion);
 		dict.Add(NUM_LAUNCHES_KEY, m_NumAppLaunches.ToString());
 		dict.Add(CONTINUE_KEY, m_AllowContinue.ToString());
 		dict.Add(CONTINUE_PROMPT_KEY, m_SeenContinueLockPrompt.ToString());

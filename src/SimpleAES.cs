@@ -9,8 +9,8 @@ using UnityEngine;
 /// moved to another device fails to decrypt and Prefs falls back to defaults.
 /// </summary>
 public class SimpleAES {
-	//Vector to Key byte[]  
-    private byte[] Vector = {169,192, 111, 19, 25, 27, 3 , 6 , 9, 27, 21 ,112 ,179, 132, 214, 56 };
+	// initialization vector used with the Key
+    private byte[] IV = {169,192, 111, 19, 25, 27, 3 , 6 , 9, 27, 21 ,112 ,179, 132, 214, 56 };
 		
     // uses device uuid as Encryption Key
     private byte[] Key;
@@ -35,7 +35,7 @@ public class SimpleAES {
 		}
 		
 		rm.Key = Key;
-		rm.IV = Vector;
+		rm.IV = IV;
 	}
 	
    

@@ -770,7 +770,7 @@ public class UIController : MonoBehaviour {
     {
         // Moving the slider saves the value and applies it to input at once.
         GameObject.Find("PrefsObject").GetComponent<Prefs>().Sensitivity = val;
-        GameObject.Find("InputControllerObject").GetComponent<InputController>().m_InputSensitivity = val;
+        GameObject.Find("InputControllerObject").GetComponent<InputController>().InputSensitivity = val;
     }
 
     public RestartMode Restart
@@ -847,7 +847,7 @@ public class UIController : MonoBehaviour {
             m_ButtonMode = value;
             // This flag is always false here, so the Home button is always shown in the Info,
             // Settings and GameOver modes.
-            bool mIsTVOut = false;
+            bool isTVOut = false;
 
             switch (value)
             {
@@ -860,7 +860,7 @@ public class UIController : MonoBehaviour {
                     m_HelpButton.hidden = true;
                 break;
                 case ButtonMode.Info:
-                    m_HomeButton.hidden = mIsTVOut;
+                    m_HomeButton.hidden = isTVOut;
                     m_SettingsButton.hidden = true;
                     m_InfoButton.hidden = true;
                     m_LeaderboardsButton.hidden = true;
@@ -868,7 +868,7 @@ public class UIController : MonoBehaviour {
                     m_HelpButton.hidden = false;
                 break;
                 case ButtonMode.Settings:
-                    m_HomeButton.hidden = mIsTVOut;
+                    m_HomeButton.hidden = isTVOut;
                     m_SettingsButton.hidden = true;
                     m_InfoButton.hidden = true;
                     m_LeaderboardsButton.hidden = true;
@@ -876,7 +876,7 @@ public class UIController : MonoBehaviour {
                     m_HelpButton.hidden = true;
                 break;
                 case ButtonMode.GameOver:
-                    m_HomeButton.hidden = mIsTVOut;
+                    m_HomeButton.hidden = isTVOut;
                     m_SettingsButton.hidden = false;
                     m_InfoButton.hidden = true;
                     m_LeaderboardsButton.hidden = !m_ShowGameCenterButtons;
@@ -1190,10 +1190,10 @@ public class UIController : MonoBehaviour {
 
     public void StartTutorialTiltAnimation()
     {
-        StartCoroutine("TutorialImpl");
+        StartCoroutine("TutorialTiltAnimationImpl");
     }
     
-    private System.Collections.IEnumerator TutorialImpl()
+    private System.Collections.IEnumerator TutorialTiltAnimationImpl()
     {
         // After a 0.5 s delay the tilt animation plays for 5 s, then the sprite is hidden again.
         yield return new WaitForSeconds(0.5f);
@@ -1205,10 +1205,10 @@ public class UIController : MonoBehaviour {
     
     public void StartTutorialFlashSettings()
     {
-        StartCoroutine("TutorialImpl2");
+        StartCoroutine("TutorialFlashSettingsImpl");
     }
     
-    private System.Collections.IEnumerator TutorialImpl2()
+    private System.Collections.IEnumerator TutorialFlashSettingsImpl()
     {
         // This makes eight blinks over 4 s and ends with the settings button hidden, whatever mode
         // is active.

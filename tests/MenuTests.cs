@@ -54,10 +54,10 @@ public class MenuTests
 
 		Play.Do("slide 0.8", "wait 0.1");
 		Assert.Equal(0.8f, Play.Get<Prefs>("PrefsObject").Sensitivity, 3);
-		Assert.Equal(0.8f, Play.Get<InputController>("InputControllerObject").m_InputSensitivity, 3);
+		Assert.Equal(0.8f, Play.Get<InputController>("InputControllerObject").InputSensitivity, 3);
 
 		Play.Start(prefs);
-		Assert.Equal(0.8f, Play.Get<InputController>("InputControllerObject").m_InputSensitivity, 3);
+		Assert.Equal(0.8f, Play.Get<InputController>("InputControllerObject").InputSensitivity, 3);
 		Assert.Contains("slider 0.80", Play.Do("wait 1", "tap setting"));
 	}
 
