@@ -256,13 +256,13 @@ public class GameController : MonoBehaviour {
 		{
 			// Indices 10, 12 and 14 are non-playable sequences: 10 for attract, 12 for the
 			// tutorial, 14 for the post-completion attract. Playable levels are 0..kEND_LEVEL.
-			m_SequenceManager.SetLevel(14);
-			m_PlateManager.SetLevel(14);
+			m_SequenceManager.SetLevel(SequenceManager.kGAME_COMPLETE);
+			m_PlateManager.SetLevel(SequenceManager.kGAME_COMPLETE);
 		}
 		else
 		{
-			m_SequenceManager.SetLevel(10);
-			m_PlateManager.SetLevel(10);
+			m_SequenceManager.SetLevel(SequenceManager.kATTRACT_LEVEL);
+			m_PlateManager.SetLevel(SequenceManager.kATTRACT_LEVEL);
 		}
 		
 		m_PlateManager.RemovePlates(-1f, true);
@@ -595,7 +595,7 @@ public class GameController : MonoBehaviour {
 		// and the whiteout before the completion screen.
 		float endTime = ((desc.Length * 4f) + 8f) * Globals.SecondsPerBeat() + m_LevelStartTime;
 	
-		while(end.transform.position.z > 20f)
+		while(end.transform.position.z > PlayerTransform.kPLAYER_Z_POS)
 		{
 			Globals.GlobalGameSpeed -= kATTRACT_SPEED * Time.deltaTime;
 			if(Globals.GlobalGameSpeed < 2f)
@@ -676,7 +676,7 @@ public class GameController : MonoBehaviour {
 		m_CurrentGameAudio = null;
 
 		// Ensure normal game mode doesn't achieve this
-		if (m_StartLevel == 0 && m_Prefs.TrySetAchievementState(Prefs.AchievementType.Level, 9)) 
+		if (m_StartLevel == 0 && m_Prefs.TrySetAchievementState(Prefs.AchievementType.Level, kEND_LEVEL)) 
 			GameSocial.ReportProgress("level_10");
 			
 		FlurryHelper.EndTimedEvent("game_session");
@@ -768,13 +768,13 @@ public class GameController : MonoBehaviour {
 
 		m_Input.EnablePlayerControls = false;
 		ShowPlayer();
-		m_Player.transform.position = new Vector3(0,0,-20);
+		m_Player.transform.position = new Vector3(0, 0, -PlayerTransform.kPLAYER_Z_POS);
 
             m_UI.ShowUIMessage("Welcome", 2.5f);
             yield return new WaitForSeconds(3f);
             m_UI.ShowUIMessage("This is you", 2.5f);
             m_Input.EnablePlayerControls = true;
-            m_Player.transform.position = new Vector3(0, 0, 20);
+            m_Player.transform.position = new Vector3(0, 0, PlayerTransform.kPLAYER_Z_POS);
             yield return new WaitForSeconds(3f);
 
         m_Input.EnablePlayerControls = true;
@@ -983,15 +983,15 @@ public class GameController : MonoBehaviour {
 		ShowPlayer();
 		m_GameCompleteAudio.Stop();
 		
-		SequenceDesc desc = m_SequenceManager.Descriptors[12];
+		SequenceDesc desc = m_SequenceManager.Descriptors[SequenceManager.kTUTORIAL_LEVEL];
 		
 		Globals.MusicBPM = desc.BPM;
 		Globals.GlobalGameSpeed = desc.Speed;
 		PlayerTransform.GuideMaxZBeats = 2f;
 		PlayerTransform.GuideFadeZBeats = 2f;
 		
-		m_SequenceManager.SetLevel(12);
-		m_PlateManager.SetLevel(12);
+		m_SequenceManager.SetLevel(SequenceManager.kTUTORIAL_LEVEL);
+		m_PlateManager.SetLevel(SequenceManager.kTUTORIAL_LEVEL);
 		
 		m_LevelTime = ((desc.Length * 4f) - 4f) * Globals.SecondsPerBeat();
 		

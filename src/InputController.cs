@@ -202,8 +202,8 @@ public class InputController : MonoBehaviour
 			pitch = (2.0f * pitch) / (Mathf.PI * sensitivity);
 			yaw = (2.0f * yaw) / (Mathf.PI * sensitivity);
 
-			pitch = Mathf.Sign(pitch) * m_InputResponse.Evaluate(Mathf.Abs(pitch)) * (63.0f * Mathf.Deg2Rad);
-			yaw = Mathf.Sign(yaw) * m_InputResponse.Evaluate(Mathf.Abs(yaw)) * (63.0f * Mathf.Deg2Rad);
+			pitch = Mathf.Sign(pitch) * m_InputResponse.Evaluate(Mathf.Abs(pitch)) * PlayerTransform.MAX_ANGLE;
+			yaw = Mathf.Sign(yaw) * m_InputResponse.Evaluate(Mathf.Abs(yaw)) * PlayerTransform.MAX_ANGLE;
 
 			m_PlayerTransform.SetTilt(pitch, yaw, true);
 		}

@@ -400,12 +400,13 @@ public class PlateManager : MonoBehaviour
         float Top, Bottom, Left, Right;
         Vector3 playerPos = m_Player.transform.position;
 
-        // The player box is 1.35 on each side from the centre, shrunk by 0.35, so it is 1.0 each
-        // way; it has to lie wholly inside a safe area to count as a pass.
-        Top = playerPos.y + 1.35f - 0.35f;
-        Bottom = playerPos.y - 1.35f + 0.35f;
-        Left = playerPos.x - 1.35f + 0.35f;
-        Right = playerPos.x + 1.35f - 0.35f;
+        // The player box is the player's size on each side from the centre, shrunk by the
+        // collision tolerance, so it is 1.0 each way; it has to lie wholly inside a safe area to
+        // count as a pass.
+        Top = playerPos.y + PlayerTransform.kPLAYER_Y_SIZE - PlayerTransform.kPLAYER_COLLISION_TOLERANCE;
+        Bottom = playerPos.y - PlayerTransform.kPLAYER_Y_SIZE + PlayerTransform.kPLAYER_COLLISION_TOLERANCE;
+        Left = playerPos.x - PlayerTransform.kPLAYER_X_SIZE + PlayerTransform.kPLAYER_COLLISION_TOLERANCE;
+        Right = playerPos.x + PlayerTransform.kPLAYER_X_SIZE - PlayerTransform.kPLAYER_COLLISION_TOLERANCE;
 
         // Safe areas are local to the plate, stored as centre x, y with half sizes z, w, so only
         // the centre moves with the plate.

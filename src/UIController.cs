@@ -455,7 +455,7 @@ public class UIController : MonoBehaviour {
 
         m_AllTextA.Add(m_ScoreText);
         
-        m_MultiplierText = m_DebugText.addTextInstance("1x", 0, 0, 0.8f);
+        m_MultiplierText = m_DebugText.addTextInstance("1x", 0, 0, kMULTIPLIER_TEXT_SCALE);
         m_MultiplierText.alignMode = UITextAlignMode.CENTER;
         m_MultiplierText.positionFromTopRight(0.1f, 0.02f);
         m_MultiplierText.hidden = true;
