@@ -96,15 +96,11 @@ public class GameController : MonoBehaviour {
 
 	void InitQualitySettings() 
 	{
-		bool device30Hz = false;
-		float guideThickness = 15.0f;
-		float laserThickness = 15.0f;
-		
-		PlayerTransform.GuideThickness = guideThickness;
-		PlayerTransform.PlayerLaserThickness = laserThickness;
+		PlayerTransform.GuideThickness = 15.0f;
+		PlayerTransform.PlayerLaserThickness = 15.0f;
 
-		m_30Hz = device30Hz;
-		m_30HzDevice = device30Hz;
+		m_30Hz = false;
+		m_30HzDevice = false;
 	}
 
     void Awake()

@@ -84,12 +84,7 @@ public class InputController : MonoBehaviour
 		float pitch = 0.0f;
 		float yaw = 0.0f;
 
-		float inputSensMin = kMIN_SENSITIVITY_GYRO;
-		float inputSensRange = kSENSITIVITY_RANGE_GYRO;
-
-		bool useGyro = m_UseGyro;
-
-		if(useGyro == false)
+		if(m_UseGyro == false)
 		{
 			float width = Screen.width;
 			float height = Screen.height;
@@ -165,7 +160,7 @@ public class InputController : MonoBehaviour
 		{
 			if(touch.phase == TouchPhase.Began)
 			{
-				if(useGyro == false)
+				if(m_UseGyro == false)
 				{
 					m_DefaultPitch = pitch;
 					m_DefaultYaw = yaw;
@@ -177,7 +172,7 @@ public class InputController : MonoBehaviour
 
 		if(EnablePlayerControls == false)
 		{
-			if(useGyro == false)
+			if(m_UseGyro == false)
 			{
 				m_DefaultPitch = pitch;
 				m_DefaultYaw = yaw;
@@ -192,13 +187,13 @@ public class InputController : MonoBehaviour
 		}
 		else
 		{
-			if(useGyro == false)
+			if(m_UseGyro == false)
 			{
 				pitch -= m_DefaultPitch;
 				yaw -= m_DefaultYaw;
 			}
 
-			float sensitivity = (1.0f - InputSensitivity) * inputSensRange + inputSensMin;
+			float sensitivity = (1.0f - InputSensitivity) * kSENSITIVITY_RANGE_GYRO + kMIN_SENSITIVITY_GYRO;
 			pitch = (2.0f * pitch) / (Mathf.PI * sensitivity);
 			yaw = (2.0f * yaw) / (Mathf.PI * sensitivity);
 

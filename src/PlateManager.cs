@@ -218,8 +218,7 @@ public class PlateManager : MonoBehaviour
             if ( ( p.Item.Flags & (int)SequenceItem.Flag.RotateConstant ) != 0 )
             {
                 float zPos = p.Timer * p.Item.RotateParams.z;
-                Quaternion q = Quaternion.Euler( 0.0f, 0.0f, zPos );
-                p.XForm.rotation = q;
+                p.XForm.rotation = Quaternion.Euler( 0.0f, 0.0f, zPos );
             }
             else if ( ( p.Item.Flags & (int)SequenceItem.Flag.Rotate ) != 0 )
             {
@@ -231,8 +230,7 @@ public class PlateManager : MonoBehaviour
                 value = Mathf.Clamp01( value );
                 value = m_AnimationCurve.Evaluate( value );
                 float zPos = p.Item.RotateParams.x + ( p.Item.RotateParams.y - p.Item.RotateParams.x ) * value;
-                Quaternion q = Quaternion.Euler( 0.0f, 0.0f, zPos );
-                p.XForm.rotation = q;
+                p.XForm.rotation = Quaternion.Euler( 0.0f, 0.0f, zPos );
             }
 
             if ( ( p.Item.Flags & (int)SequenceItem.Flag.Animate ) != 0 )
@@ -469,8 +467,7 @@ public class PlateManager : MonoBehaviour
                 p.SpeedScale = 1.0f;
                 p.Item = si;
 
-                Vector3 pos = new Vector3( 0.0f, 0.0f, m_SpawnZ );
-                p.XForm.position = pos;
+                p.XForm.position = new Vector3( 0.0f, 0.0f, m_SpawnZ );
 
                 rv = p.GO;
 
@@ -496,8 +493,7 @@ public class PlateManager : MonoBehaviour
             p.Tested = false;
             p.SpeedScale = 1.0f;
 
-            Vector3 pos = new Vector3( 0.0f, 0.0f, m_SpawnZ );
-            p.XForm.position = pos;
+            p.XForm.position = new Vector3( 0.0f, 0.0f, m_SpawnZ );
             p.XForm.rotation = Quaternion.Euler( 0.0f, 0.0f, 0.0f );
 
             // Each end object moves the spawn point back one eighth note so they follow in a row.
@@ -574,8 +570,7 @@ public class PlateManager : MonoBehaviour
 
         // The rotation is reset because the pooled plate may still hold the angle of an earlier
         // rotating item.
-        Quaternion q = Quaternion.Euler( 0.0f, 0.0f, 0.0f );
-        p.XForm.rotation = q;
+        p.XForm.rotation = Quaternion.Euler( 0.0f, 0.0f, 0.0f );
 
         m_SpawnZ += Globals.IntervalToDistance( si.Interval );
         m_BeatCount += Globals.IntervalToFraction( si.Interval );

@@ -175,8 +175,7 @@ public partial class PlayerTransform : MonoBehaviour
         // write to it.
         m_Transform = gameObject.transform;
 
-        Vector3 newLocalPos = GetPlayerTranslate(0.0F,0.0F,kPLAYER_Z_POS);
-        m_Transform.localPosition = newLocalPos;
+        m_Transform.localPosition = GetPlayerTranslate(0.0F,0.0F,kPLAYER_Z_POS);
 
         Quaternion quaternion = Quaternion.identity;
 
@@ -326,8 +325,7 @@ public partial class PlayerTransform : MonoBehaviour
     }
     public void SetTilt(float pitch,float yaw,bool updateGuide = true)
     {
-        Vector3 newLocalPos = GetPlayerTranslate(pitch,yaw,kPLAYER_Z_POS);
-        m_Transform.localPosition = newLocalPos;
+        m_Transform.localPosition = GetPlayerTranslate(pitch,yaw,kPLAYER_Z_POS);
 
         Vector3 P1,P2,P3,P4;
         CreatePlayerQuad(-pitch * 0.05F,yaw * 0.5F,1.0F + m_SizePulse,out P1,out P2,out P3,out P4);
@@ -632,9 +630,7 @@ public partial class PlayerTransform : MonoBehaviour
 
     private void UpdateAutoplay(Vector4 bounds)
     {
-        bool autoplay = Globals.AutoPlay;
-
-        if(autoplay)
+        if(Globals.AutoPlay)
         {
             // A new target and noise are rolled only when the chosen bounds change. This keeps the
             // aim steady while the same safe area stays selected.

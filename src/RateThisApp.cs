@@ -22,9 +22,7 @@ public class RateThisApp : MonoBehaviour {
 		// find ui
 		m_UI = GameObject.Find("UIToolkit");
 	
-		bool shouldRate = m_Prefs.ShouldRateApp;
-		
-		if (shouldRate) {
+		if (m_Prefs.ShouldRateApp) {
 			// register a dialog with Native class
 			int dlgId = 123456789;
 			string title = "Love Ztatiq?";
@@ -54,10 +52,9 @@ public class RateThisApp : MonoBehaviour {
 	
 	void Update() {
 		// check the state of the dialog
-		int rateResult = 0;
 		// -1 means declined, 1 accepted, 0 still open. Either answer stores the running version,
 		// which stops TryScheduleRateApp for the rest of this version.
-		rateResult = Native.GetRateAppDialogResult();
+		int rateResult = Native.GetRateAppDialogResult();
 		
 		if (rateResult == -1) {
 			BlurGameBackground(false);

@@ -216,11 +216,9 @@ public class SequenceManager : MonoBehaviour {
 			string[] param_val = s.Split('=');
 			
 			if (param_val[0] == "message") {
-				string w = param_val[1];
-				desc.Message = w.Trim(new char[] { '"' });
+				desc.Message = param_val[1].Trim(new char[] { '"' });
 			} else if (param_val[0] == "palette") {
-				string p = param_val[1];
-				desc.Palette = p.Trim(new char[] { '"' });
+				desc.Palette = param_val[1].Trim(new char[] { '"' });
 			} else if (param_val[0] == "length") {
 				desc.Length = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "random") {
@@ -231,17 +229,14 @@ public class SequenceManager : MonoBehaviour {
 				else
 					desc.IsRandom = false;
 			} else if (param_val[0] == "audio") {
-				string w = param_val[1];
-				GameObject go = GameObject.Find(w.Trim(new char[] { '"' }));
+				GameObject go = GameObject.Find(param_val[1].Trim(new char[] { '"' }));
 				desc.Music = go.GetComponent<AudioSource>();
 			} else if (param_val[0] == "bpm") {
 				desc.BPM = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "speed") {
 				desc.Speed = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "endobj") {
-				string w = param_val[1];
-				GameObject go = GameObject.Find(w.Trim(new char[] { '"' }));
-				desc.EndObject = go;
+				desc.EndObject = GameObject.Find(param_val[1].Trim(new char[] { '"' }));
 			} else if (param_val[0] == "guidemax") {
 				desc.GuideMaxZBeats = float.Parse(param_val[1], CultureInfo.InvariantCulture);
 			} else if (param_val[0] == "guidefade") {
@@ -276,10 +271,8 @@ public class SequenceManager : MonoBehaviour {
 			Sequence curr = m_Sequences[difficulty, i];
 			
 			// count number of valid indices
-			int excludeCount;
-			int validCount;
+			int excludeCount = 0;
 			int[] excludeArray = null;
-			excludeCount = 0;
 			
 			if (curr.ExcludeString != null) {
 				string[] excludeIndices = curr.ExcludeString.Split(',');
@@ -293,7 +286,7 @@ public class SequenceManager : MonoBehaviour {
 			// Candidates are all other sequences minus the excluded ones, e.g. 10 sequences with
 			// exclude "2,5" gives 7. Listed indices must be distinct, in range and not the
 			// sequence itself, or the count will not match the entries filled.
-			validCount = m_SequenceCount[difficulty] - excludeCount - 1;
+			int validCount = m_SequenceCount[difficulty] - excludeCount - 1;
 			curr.NextSequence = new int[validCount];
 			
 			// fill NextSequences
@@ -346,12 +339,9 @@ public class SequenceManager : MonoBehaviour {
 	/// "_ztatiq" variant is optional and left null when absent.
 	/// </summary>
 	private void InitGameObject(SequenceItem item, string name) {
-		GameObject go = null;
-		
-		go = GameObject.Find(name);
+		GameObject go = GameObject.Find(name);
 		if (go == null) {
-			var asset = Resources.Load(name);
-			go = asset as GameObject;
+			go = Resources.Load(name) as GameObject;
 		}
 		
 		item.GO = go;
@@ -360,8 +350,7 @@ public class SequenceManager : MonoBehaviour {
 		
 		go = GameObject.Find(name + "_ztatiq");
 		if (go == null) {
-			var asset = Resources.Load(name + "_ztatiq");
-			go = asset as GameObject;
+			go = Resources.Load(name + "_ztatiq") as GameObject;
 		}
 		
 		item.GO_ztatiq = go;
@@ -439,12 +428,9 @@ public class SequenceManager : MonoBehaviour {
 			} else if (param_val[0] == "alt") {
 				string[] alt_props = param_val[1].Split(',');
 				string name = alt_props[0];
-				GameObject go = null;
-					
-				go = GameObject.Find(name);
+				GameObject go = GameObject.Find(name);
 				if (go == null) {
-					var asset = Resources.Load(name);
-					go = asset as GameObject;
+					go = Resources.Load(name) as GameObject;
 				}
 					
 				item.GO_alt = go;
