@@ -1,5 +1,5 @@
-// The engine's part of the start: builds the scene that the game's scripts find by name, in the
-// order DESIGN.md gives, so that each Awake finds what it needs, and clears every stand-in's state.
+// The engine's part of the start: builds the scene that the game's scripts find by name, in an
+// order where each Awake finds what it needs, and clears every stand-in's state.
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -94,7 +94,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void Job16_SequenceFiles()
+	public void SequenceFiles_SettingsLevelsAndItemOptions()
 	{
 		Play.Start(culture: Play.CommaDecimals);
 		var sm = Seqs;
@@ -156,7 +156,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void Job17_Plates()
+	public void Plates_SpawnMoveRotateTranslateAnimateFadeAndEndObjects()
 	{
 		var (pool, beat, _) = Begin(kTest, 4f);
 		var pm = Plates;
@@ -278,7 +278,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void Job21_PlateFiles()
+	public void PlateFiles_TmxSafeAreasAndMesh()
 	{
 		Play.Start();
 		foreach (string file in Directory.GetFiles(Res("Plates")))
@@ -305,7 +305,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void Rule_QuantizedSequenceEndsOnTheBeat_NoquantDoesNot()
+	public void QuantizedSequenceEndsOnTheBeat_NoquantDoesNot()
 	{
 		var (pool, beat, seqs) = Begin(4, 0f);
 		float origin = 20f;

@@ -16,7 +16,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void Job1_StartShowsSignInThenTitleWithAttractMusicPlatesAndCultPalette()
+	public void StartShowsSignInThenTitleWithAttractMusicPlatesAndCultPalette()
 	{
 		Play.Start();
 		string screen = Program.Screen();
@@ -43,7 +43,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void Job9_SliderSavesSensitivityAndAppliesItToInput()
+	public void SliderSavesSensitivityAndAppliesItToInput()
 	{
 		string prefs = Play.Start();
 		string screen = Play.Do("wait 1", "tap setting");
@@ -62,7 +62,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void Job9_SettingsRefusedDuringTutorial()
+	public void SettingsRefusedDuringTutorial()
 	{
 		Play.Start();
 		Play.Do("wait 1", "tap PLAY", "wait 15", "tap");
@@ -77,7 +77,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void Job10_InfoShowsCreditsAndHelpOpensHelpPage()
+	public void InfoShowsCreditsAndHelpOpensHelpPage()
 	{
 		Play.Start();
 		string screen = Play.Do("wait 1", "tap info");
@@ -93,7 +93,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void Job11_TrophyAndChartOpenPlayGamesScreens()
+	public void TrophyAndChartOpenPlayGamesScreens()
 	{
 		Play.Start();
 		Play.Do("wait 1", "tap trophy");
@@ -105,7 +105,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void Job12_EscapeAndHomeGoBackToTitle_EscapeOnTitleAsksToQuit()
+	public void EscapeAndHomeGoBackToTitle_EscapeOnTitleAsksToQuit()
 	{
 		Play.Start();
 		Play.Do("wait 1", "tap info");
@@ -132,7 +132,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void Job18_PauseEndsSessionAndHidesTrophyAndChart_ResumeRestores()
+	public void PauseEndsSessionAndHidesTrophyAndChart_ResumeRestores()
 	{
 		Play.Start();
 		Play.Do("wait 1");
@@ -147,7 +147,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void Job19_SignInFailureAlertsAndKeepsTrophyAndChartHidden()
+	public void SignInFailureAlertsAndKeepsTrophyAndChartHidden()
 	{
 		Play.Start();
 		PlayGameServices.AuthenticationFails = true;

@@ -41,7 +41,7 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void Job13_WhatOneStartSavesTheNextReads_LaunchCountOneUp()
+	public void WhatOneStartSavesTheNextReads_LaunchCountOneUp()
 	{
 		string folder = Play.Start(culture: Play.CommaDecimals);
 		int launches = Prefs.NumAppLaunches;
@@ -72,7 +72,7 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void Job13_SaveFromAnotherVersionRestartsLaunchCount()
+	public void SaveFromAnotherVersionRestartsLaunchCount()
 	{
 		string folder = MakeSave("current_version", "1.0", "num_launches", "7", "score", "500");
 		Play.Start(folder);
@@ -85,7 +85,7 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void Job13_SaveThatWillNotDecryptFallsBackToDefaults()
+	public void SaveThatWillNotDecryptFallsBackToDefaults()
 	{
 		string folder = MakeSave("score", "500", "num_launches", "7", "tutorial", "True", "sensitivity", "0.9");
 		File.WriteAllText(Path.Combine(folder, "uuid"), "9f8e7d6c-5b4a-4392-8170-6f5e4d3c2b1a");
@@ -110,7 +110,7 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void Job14_RateScheduledAtGameOver_ShownNextStart_RateNowOpensStore()
+	public void RateScheduledAtGameOver_ShownNextStart_RateNowOpensStore()
 	{
 		string folder = RateSave("29");
 		Play.Start(folder);
@@ -149,7 +149,7 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void Job14_NotScheduledBelow30Games_GameOverTimeKeepsHours()
+	public void RateNotScheduledBelow30Games_GameOverTimeKeepsHours()
 	{
 		string folder = MakeSave("tutorial", "True", "level_ach", "-bcdefghij", "games", "28", "num_launches", "4", "time", "90000");
 		Play.Start(folder);
@@ -163,7 +163,7 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void Job15_TiltMovesPlayer_TapRecentres_NoGyroAlertQuits()
+	public void TiltMovesPlayer_TapRecentres_NoGyroAlertQuits()
 	{
 		Play.Start(MakeSave("tutorial", "True"));
 		Play.Do("wait 1", "tap PLAY", "wait 2.2");
